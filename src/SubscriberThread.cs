@@ -56,6 +56,7 @@ namespace Perception.RPC.Demo
 
 			lock (m_oLock)
 			{
+				m_bStarted = true;
 				m_nSubscriberID = SubscriberID;
 				m_nMaxSegmentCount = MaxSegmentCount;
 				m_nRequestedNumberOfSamples = RequestNumberOfSamples;
@@ -176,9 +177,9 @@ namespace Perception.RPC.Demo
             else
 		    {
 	            // Number of samples needed to reach the buffer end, including the sample at that
-	            // boundary.
-	            int nPartialOrFullSamples = (int)Math.Ceiling((dSegmentEnd - m_Buffer.ExpectedEndTime) / dTimePerSample +1);
-                nPartialOrFullSamples = Math.Max(nPartialOrFullSamples, nPoints);
+	            // boundary, counted to the nearest sample since the times are not exact.
+	            int nPartialOrFullSamples = (int)Math.Round((m_Buffer.ExpectedEndTime - dSegmentStart) / dTimePerSample +1);
+                nPartialOrFullSamples = Math.Min(nPartialOrFullSamples, nPoints);
 			    m_Buffer.Append(Min, Max, 0, nPartialOrFullSamples);
 
                 FireBufferReady(m_Buffer);
@@ -186,9 +187,8 @@ namespace Perception.RPC.Demo
 
                 if (nPartialOrFullSamples < nPoints)
                 {
-                    // The remainder starts at the time of the last sample taken into the finished
-                    // buffer.
-                    m_Buffer = new LiveBuffer(dSegmentStart + (nPartialOrFullSamples - 1) * dTimePerSample, m_dTimePerBuffer, dTimePerSample);
+                    // The remainder starts at the time of its first sample.
+                    m_Buffer = new LiveBuffer(dSegmentStart + nPartialOrFullSamples * dTimePerSample, m_dTimePerBuffer, dTimePerSample);
                     m_Buffer.Append(Min, Max, nPartialOrFullSamples, nPoints - nPartialOrFullSamples);
                 }
             }
@@ -199,6 +199,7 @@ namespace Perception.RPC.Demo
             // Flags buffers whose actual sample spacing is coarser than the spacing implied by the
             // requested sample count.
             bool bAcqRateTooLow = m_Buffer.TimePerSample > m_dExpectedStepSize;
+            m_bAcqRateTooLow |= bAcqRateTooLow;
 
             // Throws if no handler is subscribed. Runs on the worker thread, so handlers touching
             // UI must marshal to it themselves.
@@ -276,6 +277,7 @@ namespace Perception.RPC.Demo
                 m_bStarted = true;
                 m_bAcqRateTooLow = false;
             }
+            OnThreadStarted();
 
 			// Each pass checks for cancellation and for an idle acquisition before reading, so
 			// either one ends the run.
