@@ -82,12 +82,12 @@ namespace Perception.RPC.Demo
 				// Find a point outside the threshold band
 				if (eState == SearchState.FirstOutsideBand)
 				{
-					if (aData[dp] > fFallingThreshold)
+					if (aData[dp] < fRisingThreshold)
 					{
 						bRegardAsRising = true;
 						eState = SearchState.Rising;
 					}
-					else if (aData[dp] < fRisingThreshold)
+					else if (aData[dp] > fFallingThreshold)
 					{
 						bRegardAsRising = false;
 						eState = SearchState.Falling;

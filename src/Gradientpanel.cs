@@ -110,7 +110,12 @@ namespace Perception.RPC.Demo
         g.FillRectangle(gradientBrush, new Rectangle(0, 0, Width, Height));
         gradientBrush.Dispose();
       }
+      g.Dispose();
+      Image OldBitmap = BackgroundImage;
       BackgroundImage = NewBitmap;
+      if(OldBitmap != null) {
+        OldBitmap.Dispose();
+      }
       // Only the setters and constructors rebuild the bitmap, so Stretch scales it when the
       // control is resized.
       BackgroundImageLayout = ImageLayout.Stretch;

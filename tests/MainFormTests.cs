@@ -82,8 +82,11 @@ namespace Perception.RPC.Demo.Tests
 				oLed.Size = new Size(30, 30);
 				oLed.On = true;
 				AssertNearer(Color.LawnGreen, oUnlit, Pixel(oLed, 15, 15));
+				Image oLit = oLed.BackgroundImage;
 				oLed.On = false;
 				AssertNearer(oUnlit, Color.LawnGreen, Pixel(oLed, 15, 15));
+				// The bitmap that a toggle replaces is released.
+				Assert.Throws<ArgumentException>(() => oLit.Width);
 			}
 		}
 	}
