@@ -194,21 +194,21 @@ namespace Perception.RPC.Demo
             }
         }
 
-        private void FireBufferReady(LiveBuffer m_Buffer)
+        private void FireBufferReady(LiveBuffer oBuffer)
         {
             // Flags buffers whose actual sample spacing is coarser than the spacing implied by the
             // requested sample count.
-            bool bAcqRateTooLow = m_Buffer.TimePerSample > m_dExpectedStepSize;
+            bool bAcqRateTooLow = oBuffer.TimePerSample > m_dExpectedStepSize;
             m_bAcqRateTooLow |= bAcqRateTooLow;
 
             // Throws if no handler is subscribed. Runs on the worker thread, so handlers touching
             // UI must marshal to it themselves.
             OnNewDataBuffer.Invoke(this,
-                                    m_Buffer.MinValues.ToArray(),
-                                    m_Buffer.MaxValues.ToArray(),
-                                    m_Buffer.MaxValues.Count,
-                                    m_Buffer.StartTime,
-                                    m_Buffer.TimePerSample,
+                                    oBuffer.MinValues.ToArray(),
+                                    oBuffer.MaxValues.ToArray(),
+                                    oBuffer.MaxValues.Count,
+                                    oBuffer.StartTime,
+                                    oBuffer.TimePerSample,
                                     bAcqRateTooLow);
         }
 
@@ -335,13 +335,13 @@ namespace Perception.RPC.Demo
 		        {
 			        int nNumberOfPoints = nSamplesInSegment[n];
 
-			        float[] dMin = new float[nNumberOfPoints];
-			        float[] dMax = new float[nNumberOfPoints];
+			        float[] aMin = new float[nNumberOfPoints];
+			        float[] aMax = new float[nNumberOfPoints];
 
-			        Array.Copy(dataMin, nCurrentStart, dMin, 0, nNumberOfPoints);
-			        Array.Copy(dataMax, nCurrentStart, dMax, 0, nNumberOfPoints);
-			        nCurrentStart += dMin.Length;
-                    AppendToBuffer(segmentStart[n], segmentEnd[n], dMin, dMax);
+			        Array.Copy(dataMin, nCurrentStart, aMin, 0, nNumberOfPoints);
+			        Array.Copy(dataMax, nCurrentStart, aMax, 0, nNumberOfPoints);
+			        nCurrentStart += aMin.Length;
+                    AppendToBuffer(segmentStart[n], segmentEnd[n], aMin, aMax);
                 }
 			}			 
 		}
