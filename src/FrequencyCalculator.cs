@@ -1,7 +1,3 @@
-using System.Windows.Forms;
-using PerceptionComRpc;
-
-
 namespace Perception.RPC.Demo
 {
     public class FrequencyCalculator

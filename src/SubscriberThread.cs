@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Linq;
 using PerceptionComRpc;
-using System.Windows.Forms;
 using System.Threading;
 
 namespace Perception.RPC.Demo
@@ -291,8 +289,6 @@ namespace Perception.RPC.Demo
 
 				double dCurrentReadTime = double.NaN;
 
-				List<float> oBufferMinData = new List<float>();
-				List<float> oBufferMaxData = new List<float>();
 				int emptyRetrieves = 0;
 
 				System.Threading.Thread.Sleep(10);
